@@ -280,6 +280,7 @@ namespace BRAND
                 this.m_Constants.NVindex = (short)((short)m_Nennvolumen / 25 >> 1);
                 this.m_Constants.GLPm = m_GLPm;
                 this.m_Constants.GLPy = m_GLPy;
+                this.m_Constants.APOmin = m_APO;
                 this.m_Constants.BCalDate = m_BCalDate;
                 this.m_Constants.GLPm0 = m_GLPm0;
                 // GLPy0 is stored as an offset from 2000, so 24 gives 2024.
@@ -1565,7 +1566,7 @@ namespace BRAND
         public void GetTypeAndDP()
         {
             m_BDivCallback = BDivCallback.CB_DeviceType;
-            this.OutportGetCommand((ushort)BDivCodes.GET_SYSTEM); // cmd 6
+            this.OutportGetCommand(13); // cmd 13
         }
         public void GetTypeAndDP(out UInt32 TypeAndDP)
         {

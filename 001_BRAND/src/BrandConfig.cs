@@ -114,6 +114,7 @@ namespace BRAND
             Handle = c.Handle;
             Name = c.Name;
             Position = c.Position;
+            Position = c.Position;
             COMx = c.COMx;
             SerialNo = c.SerialNo;
             Type = c.Type;
