@@ -110,8 +110,8 @@ namespace BRAND.Tests
             Assert.Equal(24.988, ucal, 6);
 
             m_Device.SetAPO(10);
-            m_Device.SetDecimals(3);
             m_Device.SetDeviceType("NV50");
+            m_Device.SetDecimals(3);
             BrandBDivDevice.BDivConstants c = m_Device.Constants;
             Assert.Equal(10, c.APOmin);
             Assert.Equal("NV50", c.NVml);

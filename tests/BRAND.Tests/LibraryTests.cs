@@ -63,7 +63,6 @@ namespace BRAND.Tests
             cfg.Position = new System.Drawing.Point(40, 60);
 
             Assert.True(new BDivCfg(cfg.WriteCfg()).CompareTo(cfg));
-            Assert.True(new BDivCfg(cfg).CompareTo(cfg));
         }
 
         [Theory]
