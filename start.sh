@@ -1,10 +1,11 @@
 #!/bin/bash
 # Starts the program as an installed copy runs: the two registry values of its installer in
 # Mono's registry, the device stand-in linked as COM3 in the working folder, the modem-line shim
-# preloaded and MONO_IOMAP=all, on the display in $DISPLAY. All of it lies in $TITRETTE_HOME
-# (default ~/.titrette), outside the tracked tree. The stand-in reads this terminal while the
-# program runs (v <ml>, z, b, m <id> <value>); the program's console output goes to Titrette.log
-# there. Arguments go to the program, e.g. -EService or -EBRAND.
+# preloaded, MONO_IOMAP=all and stubs/ first in PATH (for the website link), on the display in
+# $DISPLAY. All of it lies in $TITRETTE_HOME (default ~/.titrette), outside the tracked tree.
+# The stand-in reads this terminal while the program runs (v <ml>, z, b, m <id> <value>); the
+# program's console output goes to Titrette.log there. Arguments go to the program, e.g.
+# -EService or -EBRAND.
 set -e
 repo=$(cd "$(dirname "$0")" && pwd)
 work=${TITRETTE_HOME:-$HOME/.titrette}
@@ -29,4 +30,4 @@ rm -f COM3
 standin=$!
 trap "kill $standin" EXIT
 while [ ! -L COM3 ]; do sleep 0.1; done
-LD_PRELOAD="$repo/stubs/modemshim.so" mono "$repo/002_BRAND/bin/Debug/net48/Titrette.exe" "$@" >Titrette.log 2>&1
+PATH="$repo/stubs:$PATH" LD_PRELOAD="$repo/stubs/modemshim.so" mono "$repo/002_BRAND/bin/Debug/net48/Titrette.exe" "$@" >Titrette.log 2>&1

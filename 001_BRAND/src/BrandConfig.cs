@@ -114,7 +114,6 @@ namespace BRAND
             Handle = c.Handle;
             Name = c.Name;
             Position = c.Position;
-            Position = c.Position;
             COMx = c.COMx;
             SerialNo = c.SerialNo;
             Type = c.Type;

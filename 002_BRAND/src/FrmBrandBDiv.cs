@@ -102,7 +102,7 @@ namespace BRAND {
 
 		//Connect the device and read its constants
 		private void ConnectDevice() {
-			BrandPort.OpenError Result=m_Device.Connect(m_MyCfg.COMx);
+			BrandPort.OpenError Result=(m_MyCfg.COMx.Length<3 ? BrandPort.OpenError.ERR_PORT : m_Device.Connect(m_MyCfg.COMx));
 			if (Result!=BrandPort.OpenError.ERR_NONE) {
 				LblConnection.Text="Not connected (" + m_MyCfg.COMx + "): " + (m_Device.IoPort!=null ? m_Device.IoPort.m_TextErr : Result.ToString());
 				return;
@@ -511,6 +511,7 @@ namespace BRAND {
 			this.Controls.Add(this.LblDevice);
 			this.MaximizeBox = false;
 			this.Name = "FrmBrandBDiv";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Load += new System.EventHandler(this.FrmBrandBDiv_Load);
 			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.FrmBrandBDiv_FormClosed);
 			this.GrpUserCal.ResumeLayout(false);

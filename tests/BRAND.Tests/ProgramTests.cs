@@ -152,6 +152,17 @@ namespace BRAND.Tests
         }
 
         [Fact]
+        public void EmptyComPortShowsNotConnected()
+        {
+            using (Titrette app = new Titrette(null, Header, "0", Titrette.Device("A", "", (uint)CfgFlag.CFG_AUTO_OPEN, ".")))
+            {
+                Label connection = (Label)app.Instruments().Single().Controls.Find("LblConnection", true)[0];
+                Titrette.WaitFor(() => app.On(() => connection.Text).StartsWith("Not connected ()"));
+                app.Exit();
+            }
+        }
+
+        [Fact]
         public void CheckBoxesSetFlagsInSavedFile()
         {
             using (Titrette app = new Titrette(null, Header, "0", Titrette.Device("A", "COM5", 0, ".")))
@@ -183,10 +194,11 @@ namespace BRAND.Tests
         public void ZeroDoubleClickReachesWindowAndLogFile()
         {
             uint flags = (uint)(CfgFlag.CFG_AUTO_OPEN | CfgFlag.CFG_KBUF_SERNO | CfgFlag.CFG_COL_SEMI);
-            using (Titrette app = new Titrette(m_StandIn.Folder, "BRAND - Environment V1.00", "0", Titrette.Device("T", "COM3", flags, m_StandIn.Folder)))
+            using (Titrette app = new Titrette(m_StandIn.Folder, "BRAND - Environment V1.00", "0", Titrette.Device("T", "COM3", flags, m_StandIn.Folder).Replace(";-1;-1", ";400;350")))
             {
                 Titrette.WaitFor(() => app.Rows()[0] == "12A3456789|T|T.Ptk");
                 ListBox volumes = (ListBox)app.Instruments().Single().Controls.Find("LstVolumes", true)[0];
+                Assert.Equal(new System.Drawing.Point(400, 350), app.On(() => app.Instruments().Single().DesktopLocation));
 
                 m_StandIn.Type("v 3.21");
                 m_StandIn.Type("z");
