@@ -1,8 +1,7 @@
 // Stand-in for what Mono's SerialPort lacks: it never raises DataReceived. Compiled into the
 // library on non-Windows builds only, this class shadows the framework's SerialPort for
 // BrandSerialPort (warning CS0436) and raises DataReceived from a background thread while bytes
-// wait. It starts once a byte has been read after Open, so the RDY that OpenConnection reads
-// itself is never taken by the event.
+// wait.
 extern alias sys;
 
 using System.Reflection;
@@ -12,24 +11,14 @@ namespace System.IO.Ports
 {
     public class SerialPort : sys::System.IO.Ports.SerialPort
     {
-        private bool m_Ready;
-
         public new event SerialDataReceivedEventHandler DataReceived;
 
         public new void Open()
         {
             base.Open();
-            m_Ready = false;
             Thread pump = new Thread(Pump);
             pump.IsBackground = true;
             pump.Start();
-        }
-
-        public new int ReadByte()
-        {
-            int b = base.ReadByte();
-            m_Ready = true;
-            return b;
         }
 
         private void Pump()
@@ -42,10 +31,9 @@ namespace System.IO.Ports
                 while (IsOpen)
                 {
                     SerialDataReceivedEventHandler handler = DataReceived;
-                    if (m_Ready && handler != null && BytesToRead > 0)
+                    if (handler != null && BytesToRead > 0)
                         handler(this, chars);
-                    else
-                        Thread.Sleep(10);
+                    Thread.Sleep(10);
                 }
             }
             catch (InvalidOperationException)

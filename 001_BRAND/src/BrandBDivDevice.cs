@@ -275,9 +275,8 @@ namespace BRAND
                 this.m_Constants.FwAAE = "V" + m_FwAAE_main.ToString() + "." + m_FwAAE_sub.ToString("D2");
                 this.m_Constants.FwWAM = "V" + m_FwWAM_main.ToString() + "." + m_FwWAM_sub.ToString("D2");
                 this.m_Constants.NVml = "NV" + m_Nennvolumen.ToString();
-                // Example: 50 gives 50/25 = 2, and 2 >> 1 = 1. Division binds tighter than the
-                // shift.
-                this.m_Constants.NVindex = (short)((short)m_Nennvolumen / 25 >> 1);
+                // Position of NVml in NV_Types, e.g. 2 for NV50.
+                this.m_Constants.NVindex = (short)Array.IndexOf(NV_Types, this.m_Constants.NVml);
                 this.m_Constants.GLPm = m_GLPm;
                 this.m_Constants.GLPy = m_GLPy;
                 this.m_Constants.APOmin = m_APO;
@@ -502,7 +501,7 @@ namespace BRAND
                             m_FwWAM_sub = (UInt16)ReadGetArgument(In.Arguments, 1, 3);
                             Console.WriteLine("Firmware AAE:{0}.{1:N2}; WAM:{2}.{3:N2}", m_FwAAE_main, m_FwAAE_sub, m_FwWAM_main, m_FwWAM_sub);
 
-                            this.m_EvtArgs.EventType = BDivCallback.CB_FactoryCAL;
+                            this.m_EvtArgs.EventType = BDivCallback.CB_Firmware;
                             break;
                         #endregion
                         #region GET_SYSTEM = 13
@@ -550,7 +549,7 @@ namespace BRAND
                                 case BDivCallback.CB_FactoryCAL: this.m_EvtArgs.dValue = m_FactoryCAL / 1000.0 + m_Nennvolumen; break;
                                 case BDivCallback.CB_ServiceCAL: this.m_EvtArgs.dValue = m_ServiceCAL / 1000.0 + m_Nennvolumen; break;
                                 case BDivCallback.CB_AutoPowerOffTime: this.m_EvtArgs.dValue = m_APO; break;
-                                case BDivCallback.CB_GoodLaboratoryPraxis: this.m_EvtArgs.sValue = m_GLPm.ToString() + "-" + Convert.ToString(m_GLPy + 2000); break;
+                                case BDivCallback.CB_GoodLaboratoryPraxis: this.m_EvtArgs.sValue = m_GLPm.ToString() + "-" + m_GLPy.ToString(); break;
                                 case BDivCallback.CB_Lifespan: this.m_EvtArgs.dValue = m_Lifespan; break;
                                 default:
                                     break;

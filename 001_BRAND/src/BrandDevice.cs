@@ -101,15 +101,16 @@ namespace BRAND
 
                     // Plain "COM" scans all installed ports in ascending order and keeps the first
                     // that answers with RDY.
+                    // The device is handed to the port only after the open, so the data
+                    // handler leaves the RDY byte to OpenConnection.
                     if (Port.Length > 3)   // exakter Port-Name
                     {
-                        port.Device = this;
                         IoPort = port;
                         port.OpenConnection(Port);
+                        port.Device = this;
                     }
                     else
                     {
-                        port.Device = this;
                         string[] portlist = BrandUtilities.GetInstalledPorts();
                         foreach (string s in portlist)
                         {
@@ -121,6 +122,7 @@ namespace BRAND
                                 }
                             }
                         }
+                        port.Device = this;
                     }
                     // A port that opened but never answered RDY has been closed again, so this
                     // reports ERR_PORT.
@@ -136,9 +138,8 @@ namespace BRAND
         // Liest den Eingabe-FiFo aus und gibt die Rohdaten auf der Konsole aus.
         public virtual void ParseNewData()
         {
-            // FiFoCount is re-read each pass while reads shrink it, so a single call may leave
-            // bytes in the buffer.
-            for (int cnt = 0; cnt < IoPort.m_DevIn.FiFoCount; cnt++)
+            // Counts down from the bytes waiting now, so a single call empties the buffer.
+            for (int cnt = IoPort.m_DevIn.FiFoCount; cnt > 0; cnt--)
             {
                 byte newbyte;
 

@@ -54,7 +54,7 @@ namespace BRAND
         // Öffnet den seriellen Port und versucht die Kommunikation zum Gerät herzustellen 
         // um die Verbindung zu diesem Zeitpunkt als korrekt anzuerkennen
         private static bool sema=false;
-        private static int loop = 0;
+        private int loop = 0;
         public override bool OpenConnection(string port)
         {
             bool retval = false;
@@ -183,9 +183,9 @@ namespace BRAND
             if (Device == null)
                 return;
 
-            // Counts nested or concurrent handler runs; only the outermost one hands data to the
-            // device so ParseNewData is not re-entered.
-            loop++;
+            // Counts nested or concurrent handler runs on this port; only the outermost one hands
+            // data to the device so ParseNewData is not re-entered.
+            int depth = System.Threading.Interlocked.Increment(ref loop);
 
             SerialData dataevent = e.EventType;
             switch (dataevent)
@@ -205,13 +205,13 @@ namespace BRAND
                             break;
                         }
                     }
-                    if (loop == 1)
+                    if (depth == 1)
                         Device.ParseNewData();
                     else
-                        Console.WriteLine("Loop - Bedingung {0}:", loop);
+                        Console.WriteLine("Loop - Bedingung {0}:", depth);
                 break;
             }
-            loop--;
+            System.Threading.Interlocked.Decrement(ref loop);
         }
 
         // Überschreibt den CallBack-Handler des seriellen Treibers wenn ein Fehler auftritt

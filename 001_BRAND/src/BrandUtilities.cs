@@ -16,11 +16,10 @@ namespace BRAND
         /// </summary>
         public static double ToDouble(string x)
         {
-            // Probes the culture: where ',' is the decimal separator, "2.001" parses as 2001, so a
-            // result above 20 means '.' must become ','.
-            double check = Convert.ToDouble("2.001");
+            // Where the culture's decimal separator is ',', '.' must become ','.
+            double check;
 
-            if (check > 20)
+            if (System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == ",")
             {
                 x = x.Replace('.', ',');
             }

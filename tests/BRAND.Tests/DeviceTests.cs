@@ -115,6 +115,7 @@ namespace BRAND.Tests
             BrandBDivDevice.BDivConstants c = m_Device.Constants;
             Assert.Equal(10, c.APOmin);
             Assert.Equal("NV50", c.NVml);
+            Assert.Equal(2, c.NVindex);
             UInt32 type;
             m_Device.GetTypeAndDP(out type);
             Assert.Equal(50u, type);
@@ -157,6 +158,33 @@ namespace BRAND.Tests
             m_StandIn.Type("z");
             Assert.True(seen.WaitOne(5000));
             Assert.Equal(4.5, volume);
+        }
+
+        [Fact]
+        public void SecondPortParsesWhileFirstDeviceHandlesEvent()
+        {
+            ManualResetEvent inHandler = new ManualResetEvent(false), release = new ManualResetEvent(false);
+            m_Device.NewAction += (s, e) =>
+            {
+                if (e.EventType == BrandBDivDevice.BDivCallback.CB_ZeroDblClick)
+                {
+                    inHandler.Set();
+                    release.WaitOne(5000);
+                }
+            };
+            using (StandIn second = new StandIn())
+            {
+                BrandBDivDevice other = new BrandBDivDevice();
+                Assert.Equal(BrandPort.OpenError.ERR_NONE, other.Connect("COM3"));
+                m_StandIn.Type("z");
+                Assert.True(inHandler.WaitOne(5000));
+                second.Type("v 1.5");
+                double volume;
+                other.GetTitrationVolume(out volume);
+                release.Set();
+                other.Disconnect();
+                Assert.Equal(1.5, volume);
+            }
         }
     }
 

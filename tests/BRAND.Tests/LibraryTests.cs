@@ -184,6 +184,7 @@ namespace BRAND.Tests
         [Theory]
         [InlineData("en-US")]
         [InlineData("de-DE")]
+        [InlineData("fr-FR")]
         public void ToDoubleTakesPointAndComma(string culture)
         {
             CultureInfo before = Thread.CurrentThread.CurrentCulture;
@@ -240,6 +241,11 @@ namespace BRAND.Tests
             Assert.True(m_Device.WaitReady());
             Assert.Equal(BrandBDivDevice.BDivCallback.CB_TitrationVolume, m_Type);
             Assert.Equal(12.345, m_Value);
+
+            m_Device.GetFirmware();
+            Reply("001=01050203", 0);
+            Assert.True(m_Device.WaitReady());
+            Assert.Equal(BrandBDivDevice.BDivCallback.CB_Firmware, m_Type);
         }
 
         [Fact]
@@ -264,6 +270,21 @@ namespace BRAND.Tests
             Feed(Encoding.ASCII.GetBytes("011="));
             Feed(Encoding.ASCII.GetBytes(new string('0', 4097)));
             Assert.False(m_Device.WaitReady());
+        }
+
+        private class PlainDevice : BrandDevice
+        {
+            public override void Timeout() { }
+        }
+
+        [Fact]
+        public void BaseParseNewDataEmptiesFiFo()
+        {
+            PlainDevice device = new PlainDevice();
+            device.IoPort = new BrandPort();
+            device.IoPort.m_DevIn.FiFoWrite(new byte[] { 1, 2, 3, 4 }, 4);
+            device.ParseNewData();
+            Assert.Equal(0, device.IoPort.m_DevIn.FiFoCount);
         }
     }
 }
