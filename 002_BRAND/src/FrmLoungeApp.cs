@@ -117,7 +117,7 @@ namespace BRAND {
 			// earlier one.
 			foreach(String CmdArg in m_CommandLine) {
 				//Scan for parameter -E<Device Level>found
-				if (CmdArg[0]!='-') {	//scan for file name
+				if (CmdArg.Length<2 || CmdArg[0]!='-') {	//scan for file name
 					if (File.Exists(CmdArg)) {
 						Program.m_ConfigFile=CmdArg;
 					}
@@ -149,7 +149,7 @@ namespace BRAND {
 			MyCfg=new BrandConfig();
 			// A zero result without an error string is not fatal; loading goes on with whatever
 			// MyCfg holds.
-			if (MyCfg.LoadConfiguration(Program.m_ConfigFile)==0) {
+			if (MyCfg.LoadConfiguration(NewEvm)==0) {
 				if (MyCfg.ErrorString!=null) {
 					MessageBox.Show("ERROR loading the environment\n" + MyCfg.ErrorString + "\n_______________________________________________\nProgram execution is aborted\n", "Labora - Instrument Manager", MessageBoxButtons.OK);
 					
@@ -543,7 +543,7 @@ namespace BRAND {
 			foreach(ListViewItem MyItem in LvDevices.Items) {
 				BDivCfg DeviceBuffer=MyCfg.GetDevice(MyItem.Index);
 				FrmBrandBDiv MyDivider=(FrmBrandBDiv)FrmBrandBDiv.FromHandle(DeviceBuffer.Handle);
-				MyDivider.Close();
+				if (MyDivider!=null) {MyDivider.Close();}
 			}
 			string NewPath=OpenLogFile.FileName;
 			LoadEnvironment(NewPath);

@@ -22,7 +22,11 @@ namespace BRAND.Tests
         private readonly Thread m_Thread;
         private readonly string m_OldDirectory = Directory.GetCurrentDirectory();
 
-        public Titrette(string workingDir, params string[] evmLines)
+        public Titrette(string workingDir, params string[] evmLines) : this(workingDir, new string[0], evmLines)
+        {
+        }
+
+        public Titrette(string workingDir, string[] args, params string[] evmLines)
         {
             Directory.CreateDirectory(Folder);
             EvmFile = Path.Combine(Folder, "Devices.Evm");
@@ -32,7 +36,7 @@ namespace BRAND.Tests
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\BRAND\Titrette", "Path", workingDir ?? Folder);
 
             MethodInfo main = typeof(FrmLoungeApp).Assembly.GetType("BRAND.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            m_Thread = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
+            m_Thread = new Thread(() => main.Invoke(null, new object[] { args }));
             m_Thread.SetApartmentState(ApartmentState.STA);
             m_Thread.Start();
             WaitFor(() => Application.OpenForms.OfType<FrmLoungeApp>().Any());
@@ -106,10 +110,15 @@ namespace BRAND.Tests
         [Fact]
         public void ListShowsDevicesOfFile()
         {
-            using (Titrette app = new Titrette(null, Header, "0", Titrette.Device("A", "COM5", 0, "."), Titrette.Device("B", "COM6", 0, ".")))
+            using (Titrette app = new Titrette(null, new[] { "", "-" }, Header, "0", Titrette.Device("A", "COM5", 0, "."), Titrette.Device("B", "COM6", 0, ".")))
             {
                 Assert.Equal(new[] { "SNA|A|A.Ptk", "SNB|B|B.Ptk" }, app.Rows());
                 Assert.Empty(app.Instruments());
+
+                string other = Path.Combine(app.Folder, "Other.Evm");
+                File.WriteAllLines(other, new[] { Header, "0", Titrette.Device("C", "COM7", 0, ".") });
+                app.On(() => app.Lounge.LoadEnvironment(other));
+                Assert.Equal(new[] { "SNC|C|C.Ptk" }, app.Rows());
                 app.Exit();
             }
         }
