@@ -10,7 +10,7 @@ set -e
 repo=$(cd "$(dirname "$0")" && pwd)
 work=${TITRETTE_HOME:-$HOME/.titrette}
 make -s -C "$repo/stubs"
-dotnet build -v q "$repo/002_BRAND/Titrette.csproj" >/dev/null
+dotnet build -v q "$repo/Titrette/Titrette.csproj" >/dev/null
 
 export MONO_REGISTRY_PATH="$work/registry" MONO_IOMAP=all
 key="$MONO_REGISTRY_PATH/LocalMachine/software/brand/titrette"
@@ -30,4 +30,4 @@ rm -f COM3
 standin=$!
 trap "kill $standin" EXIT
 while [ ! -L COM3 ]; do sleep 0.1; done
-PATH="$repo/stubs:$PATH" LD_PRELOAD="$repo/stubs/modemshim.so" mono "$repo/002_BRAND/bin/Debug/net48/Titrette.exe" "$@" >Titrette.log 2>&1
+PATH="$repo/stubs:$PATH" LD_PRELOAD="$repo/stubs/modemshim.so" mono "$repo/Titrette/bin/Debug/net48/Titrette.exe" "$@" >Titrette.log 2>&1
