@@ -159,16 +159,15 @@ namespace BRAND {
 			}
 
 			// MyCfg is assigned before the checkboxes are set because their CheckedChanged
-			// handlers write back into MyCfg.m_EvmFlags. Bit 2 means tooltips off and bit 1 means
-			// start minimized.
-			if ((MyCfg.m_EvmFlags & 2)!=0) {
+			// handlers write back into MyCfg.m_EvmFlags.
+			if ((MyCfg.m_EvmFlags & (int)BrandConfig.EvmFlags.EXPERT_MODUS)!=0) {
 				this.ChkToolTipsOff.Checked=true;
 			}
 			else {
 				this.ChkToolTipsOff.Checked=false;
 			}
 
-			if ((MyCfg.m_EvmFlags & 1)!=0) {
+			if ((MyCfg.m_EvmFlags & (int)BrandConfig.EvmFlags.OPEN_MINIMIZED)!=0) {
 				this.ChkStartMinimized.Checked=true;
 			}
 			else {
@@ -185,9 +184,9 @@ namespace BRAND {
 				ListViewItem MyItem=this.LvDevices.Items.Add(DeviceBuffer.SerialNo);
 				MyItem.SubItems.Add(DeviceBuffer.Name);
 				MyItem.SubItems.Add(DeviceBuffer.LogFileName);
-				// Entries with flag 32768 are preselected so that the following open call opens
+				// Entries with CFG_AUTO_OPEN are preselected so that the following open call opens
 				// their windows.
-				MyItem.Selected=((DeviceBuffer.Flags & 32768u)!=0);	//all manually closed devices will be opend at each program start
+				MyItem.Selected=((DeviceBuffer.Flags & (uint)CfgFlag.CFG_AUTO_OPEN)!=0);	//all manually closed devices will be opend at each program start
 			}
 
 			// The form is passed as sender, so an empty selection shows no hint message here.
@@ -351,10 +350,10 @@ namespace BRAND {
 			this.HelpTextLounge.Active=!this.ChkToolTipsOff.Checked;
 			OnExpertModusChanged(ChkToolTipsOff.Checked);
 			if (ChkToolTipsOff.Checked) {
-				MyCfg.m_EvmFlags |= 2;
+				MyCfg.m_EvmFlags |= (int)BrandConfig.EvmFlags.EXPERT_MODUS;
 			}
 			else {
-				MyCfg.m_EvmFlags &= ~2;
+				MyCfg.m_EvmFlags &= ~(int)BrandConfig.EvmFlags.EXPERT_MODUS;
 			}
 		}//ChkToolTipsOff_CheckedChanged
 
@@ -497,8 +496,8 @@ namespace BRAND {
 			NewDivider.Name=NewName;
 			NewDivider.LogFileName=NewName + ".Ptk";
 			if (ChkToolTipsOff.Checked) {
-				// New devices take over the current expert mode as flag 8192.
-				NewDivider.Flags |= 8192u;
+				// New devices take over the current expert mode as CFG_TOOLTIP_OFF.
+				NewDivider.Flags |= (uint)CfgFlag.CFG_TOOLTIP_OFF;
 			}
 
 			//exist - so go on
@@ -534,8 +533,7 @@ namespace BRAND {
 		private void BtnLoadEnvironment_Click(object sender, System.EventArgs e) {
 			OpenLogFile.DefaultExt=".EVM";
 			OpenLogFile.Filter="Environment files (*.EVM)|*.EVM|All files (*.*)|*.*";
-			DialogResult NewResult=this.OpenLogFile.ShowDialog();
-			if (NewResult!=DialogResult.OK) {
+			if (this.OpenLogFile.ShowDialog()!=DialogResult.OK) {
 				return;
 			}
 
@@ -545,8 +543,7 @@ namespace BRAND {
 				FrmBrandBDiv MyDivider=(FrmBrandBDiv)FrmBrandBDiv.FromHandle(DeviceBuffer.Handle);
 				if (MyDivider!=null) {MyDivider.Close();}
 			}
-			string NewPath=OpenLogFile.FileName;
-			LoadEnvironment(NewPath);
+			LoadEnvironment(OpenLogFile.FileName);
 		}
 
 
@@ -557,10 +554,10 @@ namespace BRAND {
 		//Start App minimized or maximized
 		private void ChkStartMinimized_CheckedChanged(object sender, System.EventArgs e) {
 			if (ChkStartMinimized.Checked) {
-				MyCfg.m_EvmFlags |= 1;
+				MyCfg.m_EvmFlags |= (int)BrandConfig.EvmFlags.OPEN_MINIMIZED;
 			}
 			else {
-				MyCfg.m_EvmFlags &= ~1;
+				MyCfg.m_EvmFlags &= ~(int)BrandConfig.EvmFlags.OPEN_MINIMIZED;
 			}
 
 		}//ChkStartMinimized_CheckedChanged
@@ -572,8 +569,7 @@ namespace BRAND {
 			OpenLogFile.CheckFileExists=false;
 			OpenLogFile.DefaultExt=".EVM";
 			OpenLogFile.Filter="Geräteumgebung (*.EVM)|*.EVM|Alle Dateien (*.*)|*.*";
-			DialogResult NewResult=this.OpenLogFile.ShowDialog();
-			if (NewResult!=DialogResult.OK) {
+			if (this.OpenLogFile.ShowDialog()!=DialogResult.OK) {
 				return;
 			}
 			MyCfg.SaveConfiguration(OpenLogFile.FileName, true);
@@ -584,7 +580,7 @@ namespace BRAND {
 			LoadEnvironment(Program.m_ConfigFile);
 			// Minimizing is applied after loading because the flag comes from the configuration
 			// just read. The device windows are opened by then.
-			if ((MyCfg.m_EvmFlags & 1) > 0) {
+			if ((MyCfg.m_EvmFlags & (int)BrandConfig.EvmFlags.OPEN_MINIMIZED) > 0) {
 				this.WindowState = FormWindowState.Minimized;
 			}
 		}

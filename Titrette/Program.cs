@@ -100,7 +100,7 @@ namespace BRAND
                     RegKey = RegKey32;
                 }
 			}
-			catch (System.Security.SecurityException nixKnecht)
+			catch (System.Security.SecurityException)
 			{
 				
 				MessageBox.Show("Your User-Account has no right to read the registry-key.\nPlease ask your system administrator for help!", "Northwind - Titrette Software", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -127,7 +127,7 @@ namespace BRAND
                 // same registry view.
                 m_WorkingDir = (string)Registry.GetValue(RegKey, "Path", "");
             }
-            catch (System.Security.SecurityException nixKnecht)
+            catch (System.Security.SecurityException)
             {
 
                 MessageBox.Show("Your User-Account has no right to read the registry-key.\nPlease ask your system administrator for help!", "Northwind - Titrette Software", MessageBoxButtons.OK, MessageBoxIcon.Hand);
