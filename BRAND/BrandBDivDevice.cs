@@ -13,15 +13,15 @@ namespace BRAND
         public static short[] NV_wSYSTEM = { 0x40, 0x01, 0x02, 0x04 };
 
         /// <summary>
-        /// Tests bits in priority order, so the lowest-listed match does not win. 0x40 is checked
+        /// Tests bits in priority order, so the lowest-listed match does not win. NV10 is checked
         /// first, and no type bit gives an empty string.
         /// </summary>
         public static string TypBezeichner(UInt16 g_wSYSTEM)
         {
-            if ((g_wSYSTEM & 0x40) > 0) { return NV_Types[0]; }
-            if ((g_wSYSTEM & 0x01) > 0) { return NV_Types[1]; }
-            if ((g_wSYSTEM & 0x02) > 0) { return NV_Types[2]; }
-            if ((g_wSYSTEM & 0x04) > 0) { return NV_Types[3]; }
+            if ((g_wSYSTEM & (int)BDivTypes.NV10) > 0) { return NV_Types[0]; }
+            if ((g_wSYSTEM & (int)BDivTypes.NV25) > 0) { return NV_Types[1]; }
+            if ((g_wSYSTEM & (int)BDivTypes.NV50) > 0) { return NV_Types[2]; }
+            if ((g_wSYSTEM & (int)BDivTypes.NV100) > 0) { return NV_Types[3]; }
             return string.Empty;
         }
 
@@ -33,10 +33,10 @@ namespace BRAND
         {
             uint u32 = 0;
 
-            if ((g_wSYSTEM & 0x40) > 0) { u32 = 10; }
-            if ((g_wSYSTEM & 0x01) > 0) { u32 = 25; }
-            if ((g_wSYSTEM & 0x02) > 0) { u32 = 50; }
-            if ((g_wSYSTEM & 0x04) > 0) { u32 = 100; }
+            if ((g_wSYSTEM & (int)BDivTypes.NV10) > 0) { u32 = 10; }
+            if ((g_wSYSTEM & (int)BDivTypes.NV25) > 0) { u32 = 25; }
+            if ((g_wSYSTEM & (int)BDivTypes.NV50) > 0) { u32 = 50; }
+            if ((g_wSYSTEM & (int)BDivTypes.NV100) > 0) { u32 = 100; }
             if (Mikroliter == true)
             {
                 u32 *= 1000;
@@ -176,7 +176,7 @@ namespace BRAND
             public bool fSTX;
             public bool fETX;
             /// <summary>
-            /// The checksum starts at 0x03 so it equals the XOR that includes the ETX byte.
+            /// The checksum starts at ETX so it equals the XOR that includes the ETX byte.
             /// </summary>
             public byte bBCC;
             public void Clear()
@@ -186,7 +186,7 @@ namespace BRAND
                 fSTX = false;
                 fETX = false;
                 Reply = ReplyType.REPLY_NONE;
-                bBCC = (byte)0x03;
+                bBCC = (byte)BrandPort.PtkByte.ETX;
                 Count = Code = 0;
 
                 if (Arguments == null)
@@ -209,7 +209,7 @@ namespace BRAND
                 fSTX = false;
                 fETX = false;
                 Reply = ReplyType.REPLY_NONE;
-                bBCC = (byte)0x03;
+                bBCC = (byte)BrandPort.PtkByte.ETX;
                 Count = Code = 0;
             }
         }
@@ -283,15 +283,15 @@ namespace BRAND
                 this.m_Constants.BCalDate = m_BCalDate;
                 this.m_Constants.GLPm0 = m_GLPm0;
                 // GLPy0 is stored as an offset from 2000, so 24 gives 2024.
-                this.m_Constants.GLPy0 = (short)((int)m_GLPy0 + 2000);
+                this.m_Constants.GLPy0 = (short)(m_GLPy0 + 2000);
                 this.m_Constants.SerialNumber = m_SerialNumber;
                 this.m_Constants.PANumber = m_PANumber;
                 this.m_Constants.Lifespan = m_Lifespan;
                 // Fields are assigned crosswise: BCAL takes the factory value and FCAL takes the
                 // service value.
-                this.m_Constants.BCAL = (double)m_FactoryCAL / 1000 + (double)m_Nennvolumen;
-                this.m_Constants.UCAL = (double)m_UserCAL / 1000 + (double)m_Nennvolumen;
-                this.m_Constants.FCAL = (double)m_ServiceCAL / 1000 + (double)m_Nennvolumen;
+                this.m_Constants.BCAL = (double)m_FactoryCAL / 1000 + m_Nennvolumen;
+                this.m_Constants.UCAL = (double)m_UserCAL / 1000 + m_Nennvolumen;
+                this.m_Constants.FCAL = (double)m_ServiceCAL / 1000 + m_Nennvolumen;
                 return m_Constants;
             }
         }
@@ -473,7 +473,7 @@ namespace BRAND
 
         /// <summary>
         /// Interprets a complete, checksum-valid frame and fills m_EvtArgs. Nothing is raised here,
-        /// because the event only fires when the closing 0x87 arrives in Parse1Byte.
+        /// because the event only fires when the closing RDY arrives in Parse1Byte.
         /// </summary>
         protected void ParserReady(GetCmd In)
         {
@@ -568,7 +568,7 @@ namespace BRAND
                         #endregion
                         #region GET_UNDO_VOLUME = 9
                         case (short)BDivCodes.GET_UNDO_VOLUME:
-                            m_UndoVolume = (UInt32)ReadGetArgument(In.Arguments, 4, 0);
+                            m_UndoVolume = ReadGetArgument(In.Arguments, 4, 0);
                             Console.WriteLine("Undo Volumen: {0}", m_UndoVolume);
                             break;
                         #endregion
@@ -577,7 +577,7 @@ namespace BRAND
                         case (byte)BDivCodes.GET_AND_ZERO:
                         case (byte)BDivCodes.GET_TIT_VOLUME:
                             this.m_EvtArgs.EventType = BDivCallback.CB_TitrationVolume;
-                            m_ActualVolume = (UInt32)ReadGetArgument(In.Arguments, 4, 0);
+                            m_ActualVolume = ReadGetArgument(In.Arguments, 4, 0);
                             this.m_EvtArgs.dValue = m_ActualVolume / 1000.0;
                             Console.WriteLine("Titriervolumen: {0}", m_ActualVolume);
                             break;
@@ -671,19 +671,14 @@ namespace BRAND
                             this.m_EvtArgs.sValue += ";" + this.m_EvtArgs.dValue.ToString("F3");
                             this.m_EvtArgs.sValue += ";" + (((short)ReadGetArgument(In.Arguments, 2, 15)) / 1000.0).ToString("F3");
 
+                            if (ReadGetArgument(In.Arguments, 2, 17) == 0)
                             {
-                                UInt32 d;
-                                d = ReadGetArgument(In.Arguments, 2, 17);
-
-                                if (d == 0)
-                                {
-                                    this.m_EvtArgs.sValue += ";Off";
-                                }
-                                else
-                                {
-                                    this.m_EvtArgs.sValue += ";" + ReadGetArgument(In.Arguments, 1, 18).ToString("D2") +
-                                                       "-" + (ReadGetArgument(In.Arguments, 1, 17) + 2000).ToString("D2");
-                                }
+                                this.m_EvtArgs.sValue += ";Off";
+                            }
+                            else
+                            {
+                                this.m_EvtArgs.sValue += ";" + ReadGetArgument(In.Arguments, 1, 18).ToString("D2") +
+                                                   "-" + (ReadGetArgument(In.Arguments, 1, 17) + 2000).ToString("D2");
                             }
                             // Decimal commas from the current culture are replaced by points so
                             // the ';'-separated fields stay parseable whatever the locale.
@@ -715,12 +710,12 @@ namespace BRAND
                             Console.WriteLine("MenuChanged: ID = {0:X2}; Wert = {1}", m_EvtArgs.MenuId, m_EvtArgs.iValue);
                             switch (this.m_EvtArgs.MenuId)
                             {
-                                case 0xbf: // Menu = BDivMenu.UserCAL
-                                case 0xdf: // Menu = BDivMenu.ServiceCAL
-                                case 0xef: // Menu = BDivMenu.TypeAndDp
-                                case 0xfd: // Menu = BDivMenu.GoodLaboratoryPraxis
-                                case 0xfe: // Menu = BDivMenu.AutoPowerOff
-                                case 0xf7: // Menu = BDivMenu.Lifetime
+                                case (int)BDivMenu.UserCAL:
+                                case (int)BDivMenu.ServiceCAL:
+                                case (int)BDivMenu.TypeAndDp:
+                                case (int)BDivMenu.GoodLaboratoryPraxis:
+                                case (int)BDivMenu.AutoPowerOff:
+                                case (int)BDivMenu.Lifetime:
                                     break;
                                 default:
                                     break;
@@ -743,20 +738,14 @@ namespace BRAND
 
                             this.m_EvtArgs.sValue += ";" + (((short)ReadGetArgument(In.Arguments, 2, 15)) / 1000.0).ToString("F3");
 
+                            if (ReadGetArgument(In.Arguments, 2, 17) == 0)
                             {
-                                UInt32 d;
-
-                                d = ReadGetArgument(In.Arguments, 2, 17);
-
-                                if (d == 0)
-                                {
-                                    this.m_EvtArgs.sValue += ";Off";
-                                }
-                                else
-                                {
-                                    this.m_EvtArgs.sValue += ";" + ReadGetArgument(In.Arguments, 1, 18).ToString("D2")
-                                                     + "-" + (ReadGetArgument(In.Arguments, 1, 17) + 2000).ToString("D2");
-                                }
+                                this.m_EvtArgs.sValue += ";Off";
+                            }
+                            else
+                            {
+                                this.m_EvtArgs.sValue += ";" + ReadGetArgument(In.Arguments, 1, 18).ToString("D2")
+                                                 + "-" + (ReadGetArgument(In.Arguments, 1, 17) + 2000).ToString("D2");
                             }
                             this.m_EvtArgs.sValue = this.m_EvtArgs.sValue.Replace(',', '.');
                             Console.WriteLine(this.m_EvtArgs.sValue);
@@ -780,7 +769,7 @@ namespace BRAND
             return;
         }
         /// <summary>
-        /// Drops both partial frames and records error 0x03F4 for the next WaitReady. The busy flag
+        /// Drops both partial frames and records ERR_INT_RS232 for the next WaitReady. The busy flag
         /// is raised around the reset and cleared at the end, so waiters are released with the
         /// error set.
         /// </summary>
@@ -790,12 +779,12 @@ namespace BRAND
             this.m_isBusy = true;
             this.ParserReset(DevIn);
             this.ParserReset(DevEvent);
-            this.m_Error = 0x03F4;
+            this.m_Error = (UInt16)DeviceError.ERR_INT_RS232;
             this.m_isBusy = false;
         }
 
         /// <summary>
-        /// Called when no 0x87 arrives within the watchdog time. Records error 0x03EA, which makes
+        /// Called when no RDY arrives within the watchdog time. Records ERR_TIMEOUT, which makes
         /// the next WaitReady return false.
         /// </summary>
         public override void Timeout()
@@ -804,7 +793,7 @@ namespace BRAND
             this.m_isBusy = true;
             this.ParserReset(DevIn);
             this.ParserReset(DevEvent);
-            this.m_Error = 0x03ea;
+            this.m_Error = (UInt16)DeviceError.ERR_TIMEOUT;
             this.m_isBusy = false;
         }
         #endregion
@@ -812,14 +801,14 @@ namespace BRAND
         #region Parser - Empfänger
 
         /***********
-         * 99 = RDY
+         * 99 = RST
          * 92 = evt1....9
          **********************/
         public void Parse1Byte(byte b)
         {
-            // A 0x99 byte resets both parsers and clears busy. The receive side uses 0x99 as a
+            // An RST byte resets both parsers and clears busy. The receive side uses RST as a
             // resync marker, and the send side puts the same byte at the start of every frame.
-            if (b == 0x99) // RDY
+            if (b == (byte)BrandPort.PtkByte.RST)
             {
                 #region Geräte-Antwort
                 this.m_isBusy = true;
@@ -832,9 +821,9 @@ namespace BRAND
             #endregion
 
 
-            // With no return here, the 0x92 byte itself falls through to the switch on b below.
+            // With no return here, the EVT byte itself falls through to the switch on b below.
             // There it matches no case and is ignored.
-            if (b == 0x92) // evt1....9
+            if (b == (byte)BrandPort.PtkByte.EVT) // evt1....9
             {
                 #region vorweg, falls Ereigniss vom Gerät
                 this.fEVENT = true;
@@ -846,7 +835,7 @@ namespace BRAND
 
 
             GetCmd In;
-            // fEVENT stays set until the closing 0x87, so an event frame cannot corrupt a pending
+            // fEVENT stays set until the closing RDY, so an event frame cannot corrupt a pending
             // reply in DevIn.
             if (fEVENT) In = DevEvent; else In = DevIn;
 
@@ -861,7 +850,7 @@ namespace BRAND
                     // letztes Byte ist ETX
                     In.fSTX = false;
                     In.fETX = false;
-                    // The checksum starts at 0x03 (see Clear) and is XORed with every byte between
+                    // The checksum starts at ETX (see Clear) and is XORed with every byte between
                     // STX and ETX, including code digits and '='. This matches the BCC built in
                     // OutportSetCommand.
                     if (In.bBCC == b) // letztes Byte ist auch prüfsumme richtig
@@ -879,10 +868,10 @@ namespace BRAND
                 else
                 {
                     #region Argumentbytes empfangen
-                    // 0x03 always ends the frame, so argument data can never contain a raw 0x03.
+                    // ETX always ends the frame, so argument data can never contain a raw ETX.
                     // Arguments are sent as hex text, so that byte never occurs in them.
-                    if (b == 0x03)
-                    { // ETX
+                    if (b == (byte)BrandPort.PtkByte.ETX)
+                    {
                         In.fETX = true;
                         return;
                     }
@@ -897,14 +886,14 @@ namespace BRAND
                     // Everything after '=' is stored as argument bytes.
                     if (!In.fArgs)
                     {
-                        if (b == 0x3d)  // '='
+                        if (b == '=')
                         {
                             In.fArgs = true;
                         }
                         else
                         {
                             In.Code = (Int16)(In.Code * 10);
-                            In.Code += (Int16)(b - (byte)'0');
+                            In.Code += (Int16)(b - '0');
                         }
                     }
                     else
@@ -923,7 +912,7 @@ namespace BRAND
                 #region SPECIAL - Check
                 switch (b)
                 {
-                    case 0x02: // STX
+                    case (byte)BrandPort.PtkByte.STX:
                         #region EVT_STX
                         {
                             // erstes Byte ist STX
@@ -938,9 +927,9 @@ namespace BRAND
                             break;
                         }
                         #endregion
-                    // 0x87 ends a transaction. The accumulated m_EvtArgs is raised once through
+                    // RDY ends a transaction. The accumulated m_EvtArgs is raised once through
                     // NewAction, then reset to CB_NONE so the next exchange starts clean.
-                    case 0x87: // RDY
+                    case (byte)BrandPort.PtkByte.RDY:
                         #region EVT_RDY
                         {
                             Console.WriteLine(" RDY angekommen");
@@ -964,14 +953,14 @@ namespace BRAND
                             break;
                         }
                         #endregion
-                    case 0x06: //ACK
+                    case (byte)BrandPort.PtkByte.ACK:
                         #region EVT_ACK
                         {
                             this.ParserReset(DevIn);
                             Console.WriteLine(" ACK angekommen");
-                            // After the ACK the device still owes the terminating 0x87, so the
+                            // After the ACK the device still owes the terminating RDY, so the
                             // watchdog waits m_TimeOutRDY. This value is the timeout given with
-                            // the command, and Timeout() fires if the 0x87 never arrives.
+                            // the command, and Timeout() fires if the RDY never arrives.
                             this.IoPort.StartWatchdog(this.m_TimeOutRDY);
                             m_isBusy = true;
                             DevIn.fACK = true;
@@ -982,7 +971,7 @@ namespace BRAND
                             break;
                         }// ACK
                         #endregion
-                    case 0x15: //NAK
+                    case (byte)BrandPort.PtkByte.NAK:
                         #region EVT_NAK
                         {
                             Console.WriteLine(" NAK angekommen");
@@ -1027,8 +1016,8 @@ namespace BRAND
             return OutportSetCommand(Code, 400, Args);
         }
         /// <summary>
-        /// Builds the frame RDY, EOT, STX, three decimal code digits, Args, ETX, BCC. Code must be
-        /// 0-999. The BCC starts at 0x03 and XORs everything from the first code digit through the
+        /// Builds the frame RST, EOT, STX, three decimal code digits, Args, ETX, BCC. Code must be
+        /// 0-999. The BCC starts at ETX and XORs everything from the first code digit through the
         /// last Args character, matching the check in Parse1Byte.
         /// </summary>
         int OutportSetCommand(ushort Code, uint toms, string Args)
@@ -1047,9 +1036,9 @@ namespace BRAND
 
             m_TimeOutRDY = toms;
             this.m_CmdCode = Code;
-            b0[i++] = 0x99; // RDY
-            b0[i++] = 0x04; // EOT
-            b0[i++] = 0x02; // STX
+            b0[i++] = (byte)BrandPort.PtkByte.RST;
+            b0[i++] = (byte)BrandPort.PtkByte.EOT;
+            b0[i++] = (byte)BrandPort.PtkByte.STX;
             b0[i++] = (byte)(w / 100 + '0');
             w %= 100;
             b0[i++] = (byte)(w / 10 + '0');
@@ -1059,12 +1048,12 @@ namespace BRAND
             {
                 b0[i++] = (byte)Args[j];
             }
-            byte BCC = (byte)0x03;
+            byte BCC = (byte)BrandPort.PtkByte.ETX;
             for (int it1 = 3; it1 < i; ++it1)
             {
                 BCC ^= b0[it1];
             }
-            b0[i++] = 0x03; // ETX
+            b0[i++] = (byte)BrandPort.PtkByte.ETX;
             b0[i++] = BCC;
             IoPort.SendToDevice(b0, i, toms);
             return 0;
@@ -1074,7 +1063,7 @@ namespace BRAND
             return OutportGetCommand(Code, 400);
         }
         /// <summary>
-        /// Builds a get request: RDY, EOT, three decimal code digits, ENQ, with no checksum. Unlike
+        /// Builds a get request: RST, EOT, three decimal code digits, ENQ, with no checksum. Unlike
         /// the set path it does not wait for ready first, so callers wait themselves.
         /// </summary>
         int OutportGetCommand(ushort Code, uint toms)
@@ -1089,14 +1078,14 @@ namespace BRAND
             m_TimeOutRDY = toms;
             this.m_CmdCode = Code;
 
-            b0[i++] = 0x99; // RDY
-            b0[i++] = 0x04; // EOT
+            b0[i++] = (byte)BrandPort.PtkByte.RST;
+            b0[i++] = (byte)BrandPort.PtkByte.EOT;
             b0[i++] = (byte)(w / 100 + '0');
             w %= 100;
             b0[i++] = (byte)(w / 10 + '0');
             w %= 10;
             b0[i++] = (byte)(w + '0');
-            b0[i++] = 0x05;   // ENQ
+            b0[i++] = (byte)BrandPort.PtkByte.ENQ;
             IoPort.SendToDevice(b0, i, toms);
             return 0;
         }
@@ -1232,26 +1221,22 @@ namespace BRAND
         }
         public bool SetDblClick()
         {
-            string sA = "";
-            this.OutportSetCommand((ushort)BDivCodes.SET_DBL_CLICK, 3000, sA);
+            this.OutportSetCommand((ushort)BDivCodes.SET_DBL_CLICK, 3000, "");
             return true;
         }
         public bool SetKeys()
         {
-            string sA = "";
-            this.OutportSetCommand((ushort)BDivCodes.SET_KEYS, sA);
+            this.OutportSetCommand((ushort)BDivCodes.SET_KEYS, "");
             return true;
         }
         public bool SetPassThru()
         {
-            string sA = "";
-            this.OutportSetCommand((ushort)BDivCodes.SET_PASS_THRU, 200, sA);
+            this.OutportSetCommand((ushort)BDivCodes.SET_PASS_THRU, 200, "");
             return true;
         }
         public bool SetAdjustWAM()
         {
-            string sA = "";
-            this.OutportSetCommand((ushort)BDivCodes.SET_ADJUST_WAM, 60000, sA);
+            this.OutportSetCommand((ushort)BDivCodes.SET_ADJUST_WAM, 60000, "");
             return true;
         }
 
@@ -1351,7 +1336,7 @@ namespace BRAND
         }
         public bool SetHysterese(byte Up, byte Down, byte Rem, bool Auto)
         {
-            return this.SetHysterese(Hyst2Key((UInt16)Up, (UInt16)Down, (UInt16)Rem, Auto));
+            return this.SetHysterese(Hyst2Key(Up, Down, Rem, Auto));
         }
         /// <summary>
         /// Sends m_Memory[0..Len) in chunks of at most 8 bytes. Each chunk is a SET_TRANSFER with
@@ -1374,9 +1359,9 @@ namespace BRAND
                 this.OutportSetCommand((ushort)BDivCodes.SET_TRANSFER, sA);
 
                 sA = "=";
-                for (i = 0; i < (Int64)n; ++i)
+                for (i = 0; i < n; ++i)
                 {
-                    d = this.m_Memory[i + (Int64)a - Adr];
+                    d = this.m_Memory[i + a - Adr];
                     sA += "0123456789ABCDEF"[(int)(d >> 4)];
                     sA += "0123456789ABCDEF"[(int)(d & 0x0f)];
                 }
@@ -1408,9 +1393,9 @@ namespace BRAND
                 this.OutportSetCommand((ushort)BDivCodes.SET_TRANSFER, sA);
 
                 sA = "=";
-                for (i = 0; i < (Int64)n; ++i)
+                for (i = 0; i < n; ++i)
                 {
-                    d = this.m_Memory[i + (Int64)a - Adr];
+                    d = this.m_Memory[i + a - Adr];
                     sA += "0123456789ABCDEF"[(int)(d >> 4)];
                     sA += "0123456789ABCDEF"[(int)(d & 0x0f)];
                 }
@@ -1424,8 +1409,7 @@ namespace BRAND
 
         public bool SetClearAcknowledge()
         {
-            string sA = "";
-            this.OutportSetCommand((ushort)BDivCodes.SET_RS232_RESET, sA);
+            this.OutportSetCommand((ushort)BDivCodes.SET_RS232_RESET, "");
             return true;
         }
         public bool PressZeroKey()
