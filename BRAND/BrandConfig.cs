@@ -84,8 +84,7 @@ namespace BRAND
         public BDivCfg(string CfgLine)
             : this()
         {
-            string[] cfgitems;
-            cfgitems = CfgLine.Split(new char[] { ';' });
+            string[] cfgitems = CfgLine.Split(new char[] { ';' });
             if (cfgitems.Length != 13)
                 return;
             if (cfgitems[0] != "BDiv")
@@ -393,9 +392,7 @@ namespace BRAND
 
                 for (int i = 0; i < m_BDivCfgs.Length; i++)
                 {
-                    String current = m_BDivCfgs[i].WriteCfg();
-
-                    strWrite.WriteLine(current);
+                    strWrite.WriteLine(m_BDivCfgs[i].WriteCfg());
                 }
                 strWrite.Close();
             }
@@ -456,8 +453,7 @@ namespace BRAND
             for (int i=idx; i<(m_BDivCfgs.Length-1); i++)
                     m_BDivCfgs[i] = m_BDivCfgs[i+1];
 
-            int hp = m_BDivCfgs.Length - 1;
-            Array.Resize<BDivCfg>(ref m_BDivCfgs, hp);
+            Array.Resize<BDivCfg>(ref m_BDivCfgs, m_BDivCfgs.Length - 1);
 
             return true;
         }

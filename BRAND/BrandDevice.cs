@@ -141,12 +141,9 @@ namespace BRAND
             // Counts down from the bytes waiting now, so a single call empties the buffer.
             for (int cnt = IoPort.m_DevIn.FiFoCount; cnt > 0; cnt--)
             {
-                byte newbyte;
-
                 try
                 {
-                    newbyte = IoPort.m_DevIn.FiFoRead();
-                    System.Console.WriteLine(newbyte);
+                    System.Console.WriteLine(IoPort.m_DevIn.FiFoRead());
                 }
                 // Exceptions sind an dieser Stelle ein Abruch-Kriterium
                 catch (System.Exception)

@@ -187,8 +187,7 @@ namespace BRAND
             // data to the device so ParseNewData is not re-entered.
             int depth = System.Threading.Interlocked.Increment(ref loop);
 
-            SerialData dataevent = e.EventType;
-            switch (dataevent)
+            switch (e.EventType)
             {
                 case SerialData.Chars:
                     while (sp.BytesToRead > 0)
@@ -197,8 +196,7 @@ namespace BRAND
                         {
                             // Reads through Connection rather than sp; both refer to the same port
                             // here.
-                            byte ubuf = (byte)Connection.ReadByte();
-                            m_DevIn.FiFoWrite (ubuf);
+                            m_DevIn.FiFoWrite ((byte)Connection.ReadByte());
                         }
                         catch (Exception)
                         {
@@ -217,8 +215,7 @@ namespace BRAND
         // Überschreibt den CallBack-Handler des seriellen Treibers wenn ein Fehler auftritt
         public void OnDevError(object sender, SerialErrorReceivedEventArgs e)
         {
-            SerialError serialerror = e.EventType;
-            switch (serialerror)
+            switch (e.EventType)
             {
                 case SerialError.RXOver:
                     break;

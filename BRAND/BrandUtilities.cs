@@ -17,8 +17,6 @@ namespace BRAND
         public static double ToDouble(string x)
         {
             // Where the culture's decimal separator is ',', '.' must become ','.
-            double check;
-
             if (System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == ",")
             {
                 x = x.Replace('.', ',');
@@ -30,7 +28,7 @@ namespace BRAND
 
             try
             {
-                check = Convert.ToDouble(x);
+                return Convert.ToDouble(x);
             }
             catch (FormatException)
             {
@@ -38,8 +36,6 @@ namespace BRAND
                 // here.
                 return 0.0;
             }
-
-            return check;
         }
 
         /// <summary>

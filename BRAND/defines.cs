@@ -30,14 +30,12 @@ namespace BRAND
 		// データ取得
 		public byte FiFoRead()
 		{
-			byte z;
 			if (m_buf == null) { throw new Exception(); }	// 初期化してないよ
 			if (m_count == 0) { throw new Exception(); }	// データがありません
 			// The index wraps just before it is used, so it can sit at m_size between calls.
 			if (m_read == m_size) { m_read = 0; }
 			m_count--;
-			z = m_buf [m_read++];
-			return z;
+			return m_buf [m_read++];
 		}
 		
 		// データ書き込み
